@@ -38,7 +38,7 @@ namespace Monastery2
             // Starts invisible and at the first guide node, as on restart.
             this.Reset();
 
-            int run = (int)EAnimationId.RunForward;
+            int run = (int)EAnimationId.Run;
             // The run animation's events trigger footstep sounds.
             this.RegisterAnimationEventHandlers(run, this.RunAnimationEventHandler, 
                 this.RunAnimationEventHandler);
@@ -46,7 +46,7 @@ namespace Monastery2
             int attack = (int)EAnimationId.Attack;
             this.RegisterAnimationEventHandlers(attack, this.AttackAnimationEventHandler);
 
-            int death1 = (int)EAnimationId.Death1;
+            int death1 = (int)EAnimationId.Death;
             this.RegisterAnimationEventHandlers(death1, this.DeathAnimationEventHandler);
 
             this.SubStateMachine.AddState(new Engine.Logic.TState((int)ESubState.Hidden,
@@ -65,11 +65,11 @@ namespace Monastery2
                 this.OnEnterDeadSubState, this.OnLoopDeadSubState,
                 this.OnLeaveDeadSubState));
 
-            this.AddSoundSource((int)ESoundSourceId.Walk, "DogFootStep");
-            this.AddSoundSource((int)ESoundSourceId.Hurt, "DogHurt");
-            this.AddSoundSource((int)ESoundSourceId.Attack, "DogAttack");
-            this.AddSoundSource((int)ESoundSourceId.Chase, "DogChase");
-            this.AddSoundSource((int)ESoundSourceId.Fall, "DemonFall");
+            this.AddSoundSource((int)ESoundId.FootStep, "DogFootStep");
+            this.AddSoundSource((int)ESoundId.Hurt, "DogHurt");
+            this.AddSoundSource((int)ESoundId.Attack, "DogAttack");
+            this.AddSoundSource((int)ESoundId.RoarOnChase, "DogChase");
+            this.AddSoundSource((int)ESoundId.Fall, "DemonFall");
 
             if (this.CharacterTemplate != null)
             {
@@ -126,7 +126,7 @@ namespace Monastery2
 
                 this.LinearVelocity = newVelocity;
 
-                EAnimationId id = run ? EAnimationId.RunForward : EAnimationId.WalkForward;
+                EAnimationId id = run ? EAnimationId.Run : EAnimationId.Walk;
                 this.PlayAnimation((int)id, false);
             }
         }
@@ -326,7 +326,7 @@ namespace Monastery2
         {
             this.PathFinder.EndPoint = this.Position;
             this.ResetLinearVelocity();
-            this.PlayAnimation((int)EAnimationId.IdleNormal, false);
+            this.PlayAnimation((int)EAnimationId.Idle, false);
         }
 
         private int OnLoopSearchSubState(Engine.TTime elapsed)
@@ -381,7 +381,7 @@ namespace Monastery2
             this.DefaultAnimationEnabled = false;
             this.CapsuleEnabled = false;
 
-            this.PlayAnimation((int)EAnimationId.Death1, false);
+            this.PlayAnimation((int)EAnimationId.Death, false);
 
             this.StopSound(ESoundId.RoarOnChase);
             this.StopSound(ESoundId.Attack);

@@ -150,5 +150,65 @@ namespace Monastery2
                 }
             }
         }
+
+        /// <summary>
+        /// Same load-or-store pattern for the music volume.
+        /// </summary>
+        void OnMusicVolume(Engine.Gui.CSpinner spinner, int spinnerValue)
+        {
+            Engine.Games.Action.CCommonProfileData profileData = this.GetProfileData();
+            if (profileData != null)
+            {
+                if (this.CopyFromProfile)
+                {
+                    spinner.CurrentIndex = profileData.MusicVolume;
+                }
+                else
+                {
+                    profileData.MusicVolume = spinnerValue;
+                    this.SaveChanges = true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same load-or-store pattern for the sound volume.
+        /// </summary>
+        void OnSoundVolume(Engine.Gui.CSpinner spinner, int spinnerValue)
+        {
+            Engine.Games.Action.CCommonProfileData profileData = this.GetProfileData();
+            if (profileData != null)
+            {
+                if (this.CopyFromProfile)
+                {
+                    spinner.CurrentIndex = profileData.SoundVolume;
+                }
+                else
+                {
+                    profileData.SoundVolume = spinnerValue;
+                    this.SaveChanges = true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same load-or-store pattern for the rumble.
+        /// </summary>
+        void OnRumbleEnabled(Engine.Gui.CSpinner spinner, int spinnerValue)
+        {
+            Engine.Games.Action.CCommonProfileData profileData = this.GetProfileData();
+            if (profileData != null)
+            {
+                if (this.CopyFromProfile)
+                {
+                    spinner.CurrentIndex = profileData.Rumble;
+                }
+                else
+                {
+                    profileData.Rumble = spinnerValue;
+                    this.SaveChanges = true;
+                }
+            }
+        }
     }
 }

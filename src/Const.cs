@@ -32,6 +32,10 @@ namespace Monastery2 {
         Blood = 1,
     }
     
+    public enum ECollisionGroupId {
+        CameraLookAt = 3,
+    }
+    
     public enum ETriggerId {
         Item = 1,
     }
@@ -46,6 +50,7 @@ namespace Monastery2 {
     }
     
     public enum EAnimationId {
+        Unknown = 0,
         Idle = 1,
         Walk = 2,
         Run = 3,
