@@ -479,6 +479,7 @@ namespace Engine.Games.Action
                 (character.CharacterParams.Owner == CCharacterParams.EOwner.Local ? mLocalCharacters : mBotCharacters).Add(character);
             }
             OnFinalLoadingStep();
+            CameraManager.DisableAll();
             CameraManager.EnableCamera(LevelParams.GameMode.GetFreeCamera(), true);
             mStateMachine.Begin((int)EState.Loading);
             LayerManager.OpenLayer("LoadingScreen", LevelParams);

@@ -220,6 +220,11 @@ namespace Engine.Graphics.API
             }
         }
 
+        internal static void DisableAll()
+        {
+            mCameras.ForEach(camera => camera.Enabled = false);
+        }
+
         internal static IEnumerable<CFreeCamera> EnabledCameras
         {
             get { return mCameras.FindAll(camera => camera.Enabled); }

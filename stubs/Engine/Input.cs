@@ -195,8 +195,8 @@ namespace Engine.Input
         public Vector2 mStick;
         public Vector2 mLook;
 
-        // Reads one input line: "[N] TOKEN..."; gives the frame count (0 for a line with only
-        // "show" or a comment) and whether the screen is to be shown.
+        // Reads one input line: "[N] TOKEN..."; gives the frame count (0 for a line with only a
+        // comment) and whether the screen is to be shown after them.
         public static CInputState Parse(string line, out int frames, out bool show)
         {
             CInputState state = new CInputState();
@@ -204,7 +204,6 @@ namespace Engine.Input
             string[] tokens = (comment >= 0 ? line.Substring(0, comment) : line).Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
             frames = comment >= 0 && tokens.Length == 0 ? 0 : 1;
             show = false;
-            bool held = false;
             foreach (string token in tokens)
             {
                 Keys key;
@@ -249,11 +248,6 @@ namespace Engine.Input
                 {
                     throw new FormatException("Unknown input token " + token);
                 }
-                held |= token != "show";
-            }
-            if (show && !held)
-            {
-                frames = 0;
             }
             return state;
         }
