@@ -106,6 +106,7 @@ namespace Engine.Games.Action
                 CInputState current = CInputState.Parse(line, out frames, out show);
                 for (int i = 0; i < frames && LayerManager.AnyOpen; i++)
                 {
+                    ControllerManager.Update(mFrameTime);
                     LayerManager.Update(mFrameTime, previous, current);
                     previous = current;
                 }

@@ -168,6 +168,7 @@ namespace Engine.Games.Action
                 Position = Position + LinearVelocity * elapsed.FloatSeconds;
             }
             mCapsule.mPosition = Position;
+            base.Update(elapsed);
             StateMachine.Update(elapsed);
             mAnimations.Update(elapsed);
             foreach (CWeapon weapon in mWeapons)
@@ -178,7 +179,6 @@ namespace Engine.Games.Action
             {
                 source.Update(elapsed);
             }
-            base.Update(elapsed);
         }
 
         protected internal virtual void Restart()

@@ -52,6 +52,11 @@ namespace Engine
             return FromMicroseconds(a.mMicroseconds + b.mMicroseconds);
         }
 
+        public static TTime operator -(TTime a, TTime b)
+        {
+            return FromMicroseconds(a.mMicroseconds - b.mMicroseconds);
+        }
+
         public static bool operator >=(TTime a, TTime b)
         {
             return a.mMicroseconds >= b.mMicroseconds;
@@ -188,13 +193,13 @@ namespace Engine
         public TAngle Pitch { get; set; }
         public TAngle Roll { get; set; }
 
-        // Yaw 0 and pitch 0 look along +Z; a positive pitch looks up.
+        // Yaw 0 and pitch 0 look along +Z; a positive pitch looks down.
         public TVector3 LookAtVector
         {
             get
             {
                 float cosPitch = (float)Math.Cos(Pitch.Radians);
-                return new TVector3((float)Math.Sin(Yaw.Radians) * cosPitch, (float)Math.Sin(Pitch.Radians), (float)Math.Cos(Yaw.Radians) * cosPitch);
+                return new TVector3((float)Math.Sin(Yaw.Radians) * cosPitch, -(float)Math.Sin(Pitch.Radians), (float)Math.Cos(Yaw.Radians) * cosPitch);
             }
         }
     }

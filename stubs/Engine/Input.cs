@@ -138,12 +138,12 @@ namespace Engine.Input
     }
 
     /// <summary>
-    /// Player one's controller; rumble is printed on the screen.
+    /// Player one's controller; a motor's rumble is printed as it starts.
     /// </summary>
     internal class CController : IController
     {
-        private float mLeftAmount;
-        private float mRightAmount;
+        private float[] mAmounts = new float[2];
+        private TTime[] mTimers = new TTime[2];
 
         public CController(bool canPurchase)
         {
@@ -159,26 +159,43 @@ namespace Engine.Input
 
         public float LeftMotorVibrationAmount
         {
-            get { return mLeftAmount; }
-            set { mLeftAmount = value; }
+            get { return mAmounts[0]; }
+            set { mAmounts[0] = value; }
         }
 
         public float RightMotorVibrationAmount
         {
-            get { return mRightAmount; }
-            set { mRightAmount = value; }
+            get { return mAmounts[1]; }
+            set { mAmounts[1] = value; }
         }
 
         public TTime LeftMotorVibrationTimer
         {
-            get { return TTime.ZERO; }
-            set { CScreen.Print(string.Format(CultureInfo.InvariantCulture, "rumble left {0} for {1}s", mLeftAmount, value.FloatSeconds)); }
+            get { return mTimers[0]; }
+            set { Vibrate(0, value); }
         }
 
         public TTime RightMotorVibrationTimer
         {
-            get { return TTime.ZERO; }
-            set { CScreen.Print(string.Format(CultureInfo.InvariantCulture, "rumble right {0} for {1}s", mRightAmount, value.FloatSeconds)); }
+            get { return mTimers[1]; }
+            set { Vibrate(1, value); }
+        }
+
+        private void Vibrate(int motor, TTime time)
+        {
+            if (mTimers[motor] <= TTime.ZERO)
+            {
+                CScreen.Print(string.Format(CultureInfo.InvariantCulture, "rumble {0} {1} for {2}s", motor == 0 ? "left" : "right", mAmounts[motor], time.FloatSeconds));
+            }
+            mTimers[motor] = time;
+        }
+
+        internal void Update(TTime elapsed)
+        {
+            for (int motor = 0; motor < 2; motor++)
+            {
+                mTimers[motor] = mTimers[motor] <= elapsed ? TTime.ZERO : mTimers[motor] - elapsed;
+            }
         }
     }
 
@@ -272,6 +289,14 @@ namespace Engine.Input.API
         {
             mController = new CController(canPurchase);
             mProfile = profile;
+        }
+
+        internal static void Update(TTime elapsed)
+        {
+            if (mController != null)
+            {
+                mController.Update(elapsed);
+            }
         }
 
         internal static void Reset()

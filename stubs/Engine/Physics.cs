@@ -38,7 +38,7 @@ namespace Engine.Physics
             float b = Vector3.Dot(ray, axis);
             float denominator = a * e - b * b;
             float s = denominator > 0.0001f ? MathHelper.Clamp((b * f - c * e) / denominator, 0.0f, 1.0f) : 0.0f;
-            float t = e > 0.0001f ? (b * s + f) / e : 0.0f;
+            float t = e > 0.0001f ? (b * s + f) / e : -1.0f;
             if (t < 0.0f || t > 1.0f)
             {
                 t = MathHelper.Clamp(t, 0.0f, 1.0f);
