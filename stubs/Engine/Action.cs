@@ -626,6 +626,7 @@ namespace Engine.Games.Action
             {
                 CScreen.Print("  " + camera);
             }
+            CScreen.Print("  " + SceneManager.Describe());
         }
     }
 

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using Microsoft.Xna.Framework;
 
 namespace Engine.Graphics
@@ -56,6 +57,7 @@ namespace Engine.Graphics
         public CLight(float radius)
         {
             Radius = radius;
+            Enabled = true;
         }
 
         public float Radius { get; private set; }
@@ -65,6 +67,8 @@ namespace Engine.Graphics
 
     internal class CModel : IModel
     {
+        public string mName;
+
         public Matrix Transform { get; set; }
         public bool Visible { get; set; }
 
@@ -167,10 +171,19 @@ namespace Engine.Graphics.API
     public static class SceneManager
     {
         private static Dictionary<string, ILight> mLights = new Dictionary<string, ILight>();
+        private static List<CModel> mModels = new List<CModel>();
 
         internal static void Reset()
         {
             mLights.Clear();
+            mModels.Clear();
+        }
+
+        // The lights with their state and the models that are hidden.
+        internal static string Describe()
+        {
+            IEnumerable<string> lights = mLights.Select(light => light.Key + (light.Value.Enabled ? " on" : " off"));
+            return "scene: " + string.Join(", ", lights.Concat(mModels.FindAll(model => !model.Visible).Select(model => model.mName + " hidden")));
         }
 
         internal static void AddLight(string name, float radius)
@@ -187,12 +200,15 @@ namespace Engine.Graphics.API
         public static IModel CreateModel(string name)
         {
             CModel model = new CModel();
+            model.mName = name;
             model.Visible = true;
+            mModels.Add(model);
             return model;
         }
 
         public static void RemoveModel(IModel model)
         {
+            mModels.Remove((CModel)model);
         }
     }
 
