@@ -65,6 +65,7 @@ namespace Engine.Games
             base.OnOpen(param);
             mShowingGlobal = false;
             mFirstRow = 0;
+            mSinceScroll = ScrollingDelay;
             Refresh();
         }
 

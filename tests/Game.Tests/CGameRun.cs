@@ -60,7 +60,6 @@ namespace Monastery2.Tests
                 Console.SetIn(input);
                 Console.SetOut(output);
             }
-            File.WriteAllText("/tmp/dump-" + System.Diagnostics.Stopwatch.GetTimestamp() + ".txt", screen.ToString());
             return screen.ToString();
         }
 

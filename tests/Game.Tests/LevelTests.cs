@@ -38,6 +38,7 @@ namespace Monastery2.Tests
             string screen = CGameRun.Run([.. PlayDemoLevel1, "[6] W", "show", "[6] A", "show", "Tab", "[6] W", "show", "Tab", "[6] stick=0,-1", "show"]);
 
             Assert.Contains("Player One: Playing at (0.00, 0.00, 0.59)", screen);
+            Assert.Contains("camera FirstPerson1 at (0.00, 1.65, 0.59)", screen);
             Assert.Contains("Player One: Playing at (0.20, 0.00, 0.59)", screen);
             Assert.Contains("camera Overview1", screen);
             Assert.Contains("Player One: Playing at (0.20, 0.00, 0.36)", CGameRun.LastLine(screen, "Player One"));
