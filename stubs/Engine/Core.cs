@@ -477,7 +477,10 @@ namespace Engine
             string line;
             while ((line = Console.In.ReadLine()) != null)
             {
-                if (line.Contains("Enter") || line.Contains("pad.A"))
+                int frames;
+                bool show;
+                Input.CInputState input = Input.CInputState.Parse(line, out frames, out show);
+                if (input.mKeys.Contains(Microsoft.Xna.Framework.Input.Keys.Enter) || input.mButtons.Contains(Microsoft.Xna.Framework.Input.Buttons.A))
                 {
                     break;
                 }

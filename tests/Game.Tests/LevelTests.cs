@@ -117,10 +117,11 @@ namespace Monastery2.Tests
         public void ResumeStartsAtTheHighestUnlockedLevelAfterARestart()
         {
             CGameRun.Run([.. BuyAndStartNewGame, .. PickCryptSkulls, "[70]", "Enter"]);
-            string resumed = CGameRun.Run("", "!buy", "Enter", "", "Enter", "show");
+            string resumed = CGameRun.Run(["", "!buy", "Enter", "", "Enter", "show", "Enter", .. PickCloisterSkulls, .. SeeResults]);
             string newGame = CGameRun.Run(["", "!buy", "Enter", "", "Down", "", "Enter", "show", "Enter", "", "Enter", "show", .. PickCryptSkulls, .. SeeResults]);
 
             Assert.Contains("level Cloister: Loading", resumed);
+            Assert.Contains("  TotalScore:   Total score:   1356", resumed);
             Assert.Contains("open OverwriteSavedGameDialog", newGame);
             Assert.Contains("level Crypt: Playing", newGame);
             Assert.Contains("  TotalScore:   Total score:    679", newGame);
