@@ -169,12 +169,12 @@ namespace Engine.Games.Action
             }
             mCapsule.mPosition = Position;
             base.Update(elapsed);
-            StateMachine.Update(elapsed);
-            mAnimations.Update(elapsed);
             foreach (CWeapon weapon in mWeapons)
             {
                 weapon.Update(elapsed);
             }
+            StateMachine.Update(elapsed);
+            mAnimations.Update(elapsed);
             foreach (CSource source in mSoundSources.Values)
             {
                 source.Update(elapsed);

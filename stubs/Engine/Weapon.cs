@@ -70,7 +70,7 @@ namespace Engine.Games.Action
             StateMachine = new CStateMachine();
             StateMachine.AddState(new TState((int)EState.Idle, null, null, null));
             StateMachine.AddState(new TState((int)EState.Firing, OnEnterFiringState, OnLoopFiringState, OnLeaveFiringState));
-            StateMachine.AddState(new TState((int)EState.Reloading, null, OnLoopReloadingState, null));
+            StateMachine.AddState(new TState((int)EState.Reloading, OnEnterReloadingState, OnLoopReloadingState, null));
             StateMachine.Begin((int)EState.Idle);
         }
 
@@ -121,7 +121,6 @@ namespace Engine.Games.Action
         {
             if (StateMachine.CurrentStateId == (int)EState.Idle && CurrentClipAmmo < mProperties.GetIntProperty("ClipSize") && RemainingClipsAmmo > 0)
             {
-                SoundPlayer.PlaySound(mProperties.GetStringProperty("Name") + "Reload");
                 StateMachine.ChangeState((int)EState.Reloading);
             }
         }
@@ -151,6 +150,11 @@ namespace Engine.Games.Action
 
         protected internal virtual void OnLeaveFiringState()
         {
+        }
+
+        private void OnEnterReloadingState()
+        {
+            SoundPlayer.PlaySound(mProperties.GetStringProperty("Name") + "Reload");
         }
 
         private int OnLoopReloadingState(TTime elapsed)
