@@ -49,7 +49,6 @@ namespace Monastery2.Tests
         {
             string screen = CGameRun.Run([.. PlayDemoLevel1, "[240] W", "show", "[60] W", "show"]);
 
-            string[] lines = screen.Split('\n');
             float Z(string line) => float.Parse(line.Substring(line.IndexOf(", 0.00, ") + 8, 5), System.Globalization.CultureInfo.InvariantCulture);
             float before = Z(CGameRun.LastLine(screen.Substring(0, screen.LastIndexOf("[DemoGameMode]")), "Player One"));
             float after = Z(CGameRun.LastLine(screen, "Player One"));
