@@ -95,11 +95,8 @@ namespace Monastery2
 
             TAction.EDescriptor buttonDown = TAction.EDescriptor.GamePadDown;
             TAction.EDescriptor buttonPressed = TAction.EDescriptor.GamePadPressed;
-            TAction.EDescriptor buttonUp = TAction.EDescriptor.GamePadUp;
 
             actionGroup.AddAction(new TAction(buttonDown, Buttons.Start, OnPause));
-            // Releasing gamepad A also pauses, besides pressing Start.
-            actionGroup.AddAction(new TAction(buttonUp, Buttons.A, OnPause));
 
             // Analog walk always sets Running, whatever the stick deflection.
             actionGroup.AddAction(new TAction(TAction.EDescriptor.GamePadAnalog, OnWalkAnalog));

@@ -226,6 +226,12 @@ namespace Engine.Games.Action
         protected internal override void OnClose(bool closingAllLayers)
         {
             base.OnClose(closingAllLayers);
+            // When every layer closes over a loaded level, the game mode quits it as it would on
+            // the results, so that its progress is saved.
+            if (closingAllLayers && mLevel != null)
+            {
+                QuitLevel(true);
+            }
             ReleaseLevel();
             if (!closingAllLayers && ParentMenuName != null)
             {
@@ -253,7 +259,7 @@ namespace Engine.Games.Action
             {
                 mLevel.Release();
                 mLevel = null;
-                foreach (string name in new string[] { "LoadingScreen", "PlayerDisplay", "PlayerBlood", "Epilogue", "LevelResults" })
+                foreach (string name in new string[] { "LoadingScreen", "PlayerDisplay", "LevelResults" })
                 {
                     LayerManager.CloseLayer(name);
                 }

@@ -163,7 +163,8 @@ namespace Engine.Games.Action
 
         public override void Update(TTime elapsed)
         {
-            if (IsPlaying)
+            // A character whose capsule is off (a dead bot) is not moved by its velocity.
+            if (IsPlaying && CapsuleEnabled)
             {
                 Position = Position + LinearVelocity * elapsed.FloatSeconds;
             }

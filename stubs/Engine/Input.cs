@@ -96,8 +96,9 @@ namespace Engine.Input
                 case EDescriptor.GamePadDown: fire = current.mButtons.Contains(mButton) && !previous.mButtons.Contains(mButton); break;
                 case EDescriptor.GamePadPressed: fire = current.mButtons.Contains(mButton); break;
                 case EDescriptor.GamePadUp: fire = !current.mButtons.Contains(mButton) && previous.mButtons.Contains(mButton); break;
-                case EDescriptor.GamePadAnalog: fire = current.mStick != Vector2.Zero; break;
-                case EDescriptor.GamePadLookAnalog: fire = current.mLook != Vector2.Zero; break;
+                // The sticks fire while pushed and once more on the frame they come back to zero.
+                case EDescriptor.GamePadAnalog: fire = current.mStick != Vector2.Zero || previous.mStick != Vector2.Zero; break;
+                case EDescriptor.GamePadLookAnalog: fire = current.mLook != Vector2.Zero || previous.mLook != Vector2.Zero; break;
             }
             if (fire && mHandler != null)
             {

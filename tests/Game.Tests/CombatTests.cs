@@ -78,14 +78,15 @@ namespace Monastery2.Tests
         [Fact]
         public void ShotDogsBleedAndDieAndEachKillScoresAHundred()
         {
-            string screen = CGameRun.Run([.. MeetDog, "mouse.Left", "show", "[50]", "mouse.Left", "show", "[50]", "mouse.Left", "show", "[100] S", "[95] D", .. LevelTests.SeeResults]);
+            string screen = CGameRun.Run([.. LevelTests.PlayDemoLevel1, "[62] W", "[10] W mouse.move=0,10", "mouse.Left", "show", "[41]", "mouse.Left", "show", "[60]", "mouse.Left", "show", "[100] S", "[95] D", .. LevelTests.SeeResults]);
 
-            Assert.Contains("Dog 1: Playing at (0.00, 0.00, 7.53) damage 50/100 visible, animation 6, blood 0.9", screen);
+            Assert.Contains("Dog 1: Playing at (0.00, 0.00, 12.00) damage 50/100 visible, animation 6, blood 0.9", screen);
             Assert.Contains("sound DogHurt", screen);
             Assert.Contains("sound DemonFall", screen);
-            Assert.Contains("Dog 1: Playing at (0.00, 0.00, 7.53) damage 100/100 visible, animation 7, blood 0.00", screen);
+            Assert.Contains("Dog 1: Playing at (0.00, 0.00, 10.87) damage 100/100 visible, animation 7, blood 0.00", screen);
             Assert.Contains("weapon ShotGun 3/12", screen);
-            Assert.Contains("  LevelScore:   Level score:    724", screen);
+            Assert.Contains("Dog 1: Finished at (0.00, 0.00, 10.87)", CGameRun.LastLine(screen, "Dog 1"));
+            Assert.Contains("  LevelScore:   Level score:    775", screen);
         }
 
         [Fact]

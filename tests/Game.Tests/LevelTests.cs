@@ -35,13 +35,13 @@ namespace Monastery2.Tests
         [Fact]
         public void WalkingRunsForwardWalksSidewaysAndStopsOffTheFirstPersonCamera()
         {
-            string screen = CGameRun.Run([.. PlayDemoLevel1, "[6] W", "show", "[6] A", "show", "Tab", "[6] W", "show", "Tab", "[6] stick=0,-1", "show"]);
+            string screen = CGameRun.Run([.. PlayDemoLevel1, "[6] W", "show", "[6] A", "show", "Tab", "[6] W", "show", "Tab", "[6] stick=0,-1", "show", "[6]", "show"]);
 
             Assert.Contains("Player One: Playing at (0.00, 0.00, 0.59)", screen);
             Assert.Contains("camera FirstPerson1 at (0.00, 1.65, 0.59)", screen);
             Assert.Contains("Player One: Playing at (0.20, 0.00, 0.59)", screen);
             Assert.Contains("camera Overview1", screen);
-            Assert.Contains("Player One: Playing at (0.20, 0.00, 0.36)", CGameRun.LastLine(screen, "Player One"));
+            Assert.Contains("Player One: Playing at (0.20, 0.00, 0.39)", CGameRun.LastLine(screen, "Player One"));
         }
 
         [Fact]
@@ -75,7 +75,7 @@ namespace Monastery2.Tests
         }
 
         [Fact]
-        public void ResultsShowTheScoreAndTheCampaignSubmitsTheTotal()
+        public void ResultsShowTheScoreAndTheCampaignSubmitsTheTotalAndSavesWhenTheGameEndsOnThem()
         {
             string screen = CGameRun.Run([.. BuyAndStartNewGame, .. PickCryptSkulls, .. SeeResults]);
 
@@ -87,6 +87,7 @@ namespace Monastery2.Tests
             string folder = System.Environment.GetEnvironmentVariable("GAME_SAVE_DIR");
             Assert.Equal("1\t0\tPlayer One\t679", File.ReadAllText(Path.Combine(folder, "scores-local.txt")).Trim());
             Assert.Equal("1\t0\tPlayer One\t679", File.ReadAllText(Path.Combine(folder, "scores-global.txt")).Trim());
+            Assert.True(File.Exists(Path.Combine(folder, "profile-Player One.dat")));
         }
 
         [Fact]
@@ -129,12 +130,13 @@ namespace Monastery2.Tests
         [Fact]
         public void PauseStopsThePlayerUntilResumedAndQuitReturnsToTheMainMenu()
         {
-            string screen = CGameRun.Run([.. PlayDemoLevel1, "Escape", "[6] W", "show", "Enter", "[6] W", "show", "pad.Start", "", "Down", "", "Down", "", "Enter", "show"]);
+            string screen = CGameRun.Run([.. PlayDemoLevel1, "Escape", "[6] W", "show", "Enter", "[6] W", "show", "pad.Start", "", "pad.A", "", "[6] W", "show", "pad.Start", "", "Down", "", "Down", "", "Enter", "show"]);
 
             Assert.Contains("level Crypt: Playing, paused", screen);
             Assert.Contains("Player One: Playing at (0.00, 0.00, 0.00)", screen);
             Assert.Contains("close PauseMenu", screen);
             Assert.Contains("Player One: Playing at (0.00, 0.00, 0.59)", screen);
+            Assert.Contains("Player One: Playing at (0.00, 0.00, 1.18)", screen);
             Assert.Contains("close DemoGameMode\nopen MainMenu\nclose PauseMenu", screen.Replace("\r", ""));
         }
     }
