@@ -32,7 +32,6 @@ namespace Engine.Input
             MouseScrollWheel,
             GamePadDown,
             GamePadPressed,
-            GamePadUp,
             GamePadAnalog,
             GamePadLookAnalog
         }
@@ -95,7 +94,6 @@ namespace Engine.Input
                 case EDescriptor.MouseScrollWheel: fire = current.mMouseScroll != 0; break;
                 case EDescriptor.GamePadDown: fire = current.mButtons.Contains(mButton) && !previous.mButtons.Contains(mButton); break;
                 case EDescriptor.GamePadPressed: fire = current.mButtons.Contains(mButton); break;
-                case EDescriptor.GamePadUp: fire = !current.mButtons.Contains(mButton) && previous.mButtons.Contains(mButton); break;
                 // The sticks fire while pushed and once more on the frame they come back to zero.
                 case EDescriptor.GamePadAnalog: fire = current.mStick != Vector2.Zero || previous.mStick != Vector2.Zero; break;
                 case EDescriptor.GamePadLookAnalog: fire = current.mLook != Vector2.Zero || previous.mLook != Vector2.Zero; break;
