@@ -16,12 +16,12 @@ namespace Monastery2
             base.OnOpen(param);
 
             Engine.Games.Action.CLevelParams levelParams = param as Engine.Games.Action.CLevelParams;
-            // A missing level params object gives an empty description here, but the lines below
-            // still read levelParams.
+            // A missing level params object gives an empty description, no weapon icons and an
+            // empty objective.
             string description = levelParams != null ? levelParams.LevelDescription : "";
             this.ChangeLabelText("LevelDescription", description);
 
-            string[] weapons = levelParams.GetCustomProperties().GetStringArrayProperty("PlayerWeapons");
+            string[] weapons = levelParams != null ? levelParams.GetCustomProperties().GetStringArrayProperty("PlayerWeapons") : null;
 
             // All weapon icons start hidden and only those named in PlayerWeapons are shown, so
             // each name must match a window name.
@@ -35,8 +35,8 @@ namespace Monastery2
                 this.HideWindow(weapons[weaponIndex], false);
             }
 
-            int targetItems = levelParams.GetCustomProperties().GetIntProperty("TargetItems");
-            description = "Find the " + targetItems.ToString() + " skulls";
+            int targetItems = levelParams != null ? levelParams.GetCustomProperties().GetIntProperty("TargetItems") : 0;
+            description = levelParams != null ? "Find the " + targetItems.ToString() + " skulls" : "";
             this.ChangeLabelText("ObjectiveDescription", description);
 
             // The black screen is opened with the loading screen and closed in OnClose after the

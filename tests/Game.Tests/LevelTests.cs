@@ -30,6 +30,7 @@ namespace Monastery2.Tests
             Assert.DoesNotContain("  SubMachineGun:", second);
             Assert.Contains("open PlayerDisplay", second);
             Assert.Contains("level Cloister: Playing", second);
+            Assert.Null(Record.Exception(() => Engine.Gui.API.LayerManager.OpenLayer("LoadingScreen", null)));
         }
 
         [Fact]
