@@ -6,9 +6,6 @@ namespace Monastery2
     /// </summary>
     public class CBotCharacter : CGameCharacter
     {
-        /// <summary>
-        /// Hidden must stay first: IsHidden compares the current state id with 0.
-        /// </summary>
         private enum ESubState
         {
             Hidden,
@@ -238,7 +235,7 @@ namespace Monastery2
         {
             get
             {
-                return 0 == this.SubStateMachine.CurrentStateId;
+                return this.SubStateMachine.CurrentStateId == (int)ESubState.Hidden;
             }
         }
 

@@ -43,9 +43,10 @@ namespace Monastery2 {
             base.OnFinalLoadingStep();
             // Runs after the base loading step so scenery bones are available for lookup.
             InitBotSpawnPoints();
-            // Pairs 1-3, 2-3 and 1-4 stop colliding; group 3 only ignores groups 1 and 2.
-            Engine.Physics.API.Simulator.EnableCollisions(1, 3, false);
-            Engine.Physics.API.Simulator.EnableCollisions(2, 3, false);
+            // Groups 1 and 2 stop colliding with the CameraLookAt group, and group 1 with group 4;
+            // the CameraLookAt group only ignores groups 1 and 2.
+            Engine.Physics.API.Simulator.EnableCollisions(1, (int)ECollisionGroupId.CameraLookAt, false);
+            Engine.Physics.API.Simulator.EnableCollisions(2, (int)ECollisionGroupId.CameraLookAt, false);
             Engine.Physics.API.Simulator.EnableCollisions(1, 4, false);
         }
         

@@ -144,15 +144,15 @@ namespace Monastery2
       if (profileData != null && CharacterTemplate != null)
       {
         int sensitivityX = profileData.AimingSensitivityX;
-        // Profile value 1 multiplies by the template factor and 2 divides by it; any other value
-        // keeps 1. E.g. factor 2 gives 2.0 or 0.5.
+        // High multiplies by the template factor and Low divides by it; any other value keeps 1.
+        // E.g. factor 2 gives 2.0 or 0.5.
         switch (sensitivityX)
         {
-          case 1:
+          case (int)EAimingSensitivity.High:
             sensitivity.X *= CharacterTemplate.LookSensitivityFactor.X;
             break;
 
-          case 2:
+          case (int)EAimingSensitivity.Low:
             sensitivity.X /= CharacterTemplate.LookSensitivityFactor.X;
             break;
 
@@ -164,11 +164,11 @@ namespace Monastery2
         int sensitivityY = profileData.AimingSensitivityY;
         switch (sensitivityY)
         {
-          case 1:
+          case (int)EAimingSensitivity.High:
             sensitivity.Y *= CharacterTemplate.LookSensitivityFactor.Y;
             break;
 
-          case 2:
+          case (int)EAimingSensitivity.Low:
             sensitivity.Y /= CharacterTemplate.LookSensitivityFactor.Y;
             break;
 
@@ -261,7 +261,7 @@ namespace Monastery2
       switch (type)
       {
         // The trigger is disabled first so overlapping frames cannot count the same skull twice.
-        case 1: // Pick skull
+        case (int)ETriggerId.Item: // Pick skull
           {
             // Disable trigger so it cannot be picked again
             trigger.Disable();

@@ -15,7 +15,7 @@ namespace Monastery2
         /// </summary>
         private CProfileData GetProfileData()
         {
-            return Engine.Input.API.ControllerManager.GetProfileData<CProfileData>(0);
+            return Engine.Input.API.ControllerManager.GetProfileData<CProfileData>(Engine.Input.EControllerId.Id0);
         }
         /// <summary>
         /// A saved game can be resumed once more than one level is unlocked; without a profile,

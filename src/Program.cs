@@ -55,7 +55,7 @@ namespace Monastery2
                     IController controller = ControllerManager.GetActiveController(0);
                     // The error screen reads input from the active controller's player; with no
                     // active controller it falls back to player one.
-                    PlayerIndex playerIndex = (PlayerIndex)(controller != null ? (int)controller.PlayerIndex : 0);
+                    PlayerIndex playerIndex = controller != null ? controller.PlayerIndex : PlayerIndex.One;
 
                     using (CExceptionHandler exceptionHandler = new CExceptionHandler(exception, playerIndex, "fonts\\Debug"))
                     {
