@@ -35,16 +35,13 @@ namespace Monastery2
             // Starts invisible and at the first guide node, as on restart.
             this.Reset();
 
-            int run = (int)EAnimationId.Run;
             // The run animation's events trigger footstep sounds.
-            this.RegisterAnimationEventHandlers(run, this.RunAnimationEventHandler, 
+            this.RegisterAnimationEventHandlers((int)EAnimationId.Run, this.RunAnimationEventHandler, 
                 this.RunAnimationEventHandler);
 
-            int attack = (int)EAnimationId.Attack;
-            this.RegisterAnimationEventHandlers(attack, this.AttackAnimationEventHandler);
+            this.RegisterAnimationEventHandlers((int)EAnimationId.Attack, this.AttackAnimationEventHandler);
 
-            int death1 = (int)EAnimationId.Death;
-            this.RegisterAnimationEventHandlers(death1, this.DeathAnimationEventHandler);
+            this.RegisterAnimationEventHandlers((int)EAnimationId.Death, this.DeathAnimationEventHandler);
 
             this.SubStateMachine.AddState(new Engine.Logic.TState((int)ESubState.Hidden,
                 this.OnEnterHiddenSubState, this.OnLoopHiddenSubState,
@@ -227,8 +224,7 @@ namespace Monastery2
 
         protected override int OnLoopFinishedState(Engine.TTime elapsed)
         {
-            int nextStateId = base.OnLoopFinishedState(elapsed);
-            return nextStateId;
+            return base.OnLoopFinishedState(elapsed);
         }
 
         public bool IsHidden

@@ -96,9 +96,7 @@ namespace Monastery2
 
     protected override int OnLoopWaitingState(TTime elapsed)
     {
-      int result = base.OnLoopWaitingState(elapsed);
-
-      return result;
+      return base.OnLoopWaitingState(elapsed);
     }
 
     protected override void OnLeaveWaitingState()
@@ -119,9 +117,7 @@ namespace Monastery2
 
     protected override int OnLoopPlayingState(TTime elapsed)
     {
-      int result = base.OnLoopPlayingState(elapsed);
-
-      return result;
+      return base.OnLoopPlayingState(elapsed);
     }
 
     protected override void OnLeavePlayingState()
@@ -142,9 +138,7 @@ namespace Monastery2
 
     protected override int OnLoopFinishedState(TTime elapsed)
     {
-      int result = base.OnLoopFinishedState(elapsed);
-
-      return result;
+      return base.OnLoopFinishedState(elapsed);
     }
 
     #endregion

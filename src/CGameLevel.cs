@@ -18,14 +18,14 @@ namespace Monastery2 {
             mBotSpawnPoints = new CArray<Microsoft.Xna.Framework.Matrix>();
             mMinSpawnPointDistanceFromPlayer = 1f;
             // Without custom properties the threshold stays at 1.
-            if ((properties != null)) {
+            if (properties != null) {
                 mMinSpawnPointDistanceFromPlayer = properties.GetFloatProperty("MinSpawnPointDistanceFromPlayer");
             }
         }
         
         void InitBotSpawnPoints() {
             string[] spawnPoints = CStringHelper.SplitCommaSeparated(LevelParams.BotSpawnPoints, true);
-            for (int i = 0; (((spawnPoints != null) && (i < spawnPoints.Length)));  i++) {
+            for (int i = 0; spawnPoints != null && i < spawnPoints.Length; i++) {
                 Microsoft.Xna.Framework.Matrix transform = Microsoft.Xna.Framework.Matrix.Identity;
                 // Names that match no scenery bone are dropped silently, so the spawn list can be
                 // shorter than the configured names.
@@ -61,15 +61,15 @@ namespace Monastery2 {
         
         protected override int OnLoopPlayingState(TTime elapsed) {
             // Once every bot index has been claimed, spawning stops even if hidden bots remain.
-            if ((AnyHiddenBots && (mBotIndex < BotCharactersCount))) {
+            if (AnyHiddenBots && mBotIndex < BotCharactersCount) {
                 SpawnBots();
             }
             return base.OnLoopPlayingState(elapsed);
         }
         
-        protected override bool ObjectiveAchieved {get {
-                bool res = base.ObjectiveAchieved;
-                return res;
+        protected override bool ObjectiveAchieved {
+            get {
+                return base.ObjectiveAchieved;
             }
         }
         
@@ -88,7 +88,7 @@ namespace Monastery2 {
         
         TVector3 GetPlayerPosition() {
             CCharacter player = GetLocalCharacter(0);
-            if ((player == null)) {
+            if (player == null) {
                 // With no local player this returns the zero vector, so spawn points near the
                 // origin can still fire.
                 return new TVector3();
@@ -96,14 +96,13 @@ namespace Monastery2 {
             return player.Position;
         }
         
-        bool AnyHiddenBots {get {
+        bool AnyHiddenBots {
+            get {
                 bool res = false;
-                for (int i = 0; ((i < BotCharactersCount) 
-                            && !res); i++) {
-                    CBotCharacter botChar = (GetBotCharacter(i) as CBotCharacter);
+                for (int i = 0; i < BotCharactersCount && !res; i++) {
+                    CBotCharacter botChar = GetBotCharacter(i) as CBotCharacter;
                     // The loop ends at the first hidden bot found.
-                    res = ((botChar != null) 
-                                && botChar.IsHidden);
+                    res = botChar != null && botChar.IsHidden;
                 }
                 return res;
             }
@@ -111,21 +110,20 @@ namespace Monastery2 {
         
         void SpawnBots() {
             Microsoft.Xna.Framework.Vector3 playerPos = GetPlayerPosition().ToXnaVector3();
-            for (int i = 0; (i < mBotSpawnPoints.Size); i++) {
+            for (int i = 0; i < mBotSpawnPoints.Size; i++) {
                 Microsoft.Xna.Framework.Matrix spawnTransform = mBotSpawnPoints.Get(i);
                 // Only the translation of the bone transform is used for distance; with a default
                 // of 1, the player must come within one unit of a point.
                 float distanceFromPlayer = (spawnTransform.Translation - playerPos).Length();
-                if (((distanceFromPlayer < mMinSpawnPointDistanceFromPlayer) && (mBotIndex < BotCharactersCount))) {
+                if (distanceFromPlayer < mMinSpawnPointDistanceFromPlayer && mBotIndex < BotCharactersCount) {
                     // Removing the used point and stepping i back keeps the loop on the element
                     // that shifted into this slot, so each spawn point releases at most one bot.
                     mBotSpawnPoints.RemoveAt(i--);
                     // Bots are claimed in index order; the index advances even when the bot is
                     // null or no longer hidden, so that bot is skipped for good rather than
                     // retried.
-                    CBotCharacter botChar = (GetBotCharacter(mBotIndex++) as CBotCharacter);
-                    if (((botChar != null) 
-                                && botChar.IsHidden)) {
+                    CBotCharacter botChar = GetBotCharacter(mBotIndex++) as CBotCharacter;
+                    if (botChar != null && botChar.IsHidden) {
                         botChar.Spawn(new Engine.TVector3(spawnTransform.Translation), new Engine.TVector3(spawnTransform.Forward));
                     }
                 }

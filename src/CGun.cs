@@ -90,9 +90,7 @@ namespace Monastery2
                 }
             }
 
-            int stateChange = base.OnLoopFiringState(elapsed);
-
-            return stateChange;
+            return base.OnLoopFiringState(elapsed);
         }
         protected override void OnLeaveFiringState()
         {

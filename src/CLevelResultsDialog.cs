@@ -51,8 +51,6 @@ namespace Monastery2
 
             if (results.NumEntries > 0)
             {
-                Engine.Gui.CWindow window = this.GetWindow("LevelTime");
-
                 Engine.Games.Action.CLevelResults.TEntry entry = results.GetEntry(0);
                 this.ChangeLabelText("Gamertag", entry.mPlayerName);
 

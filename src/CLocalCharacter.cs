@@ -143,10 +143,9 @@ namespace Monastery2
 
       if (profileData != null && CharacterTemplate != null)
       {
-        int sensitivityX = profileData.AimingSensitivityX;
         // High multiplies by the template factor and Low divides by it; any other value keeps 1.
         // E.g. factor 2 gives 2.0 or 0.5.
-        switch (sensitivityX)
+        switch (profileData.AimingSensitivityX)
         {
           case (int)EAimingSensitivity.High:
             sensitivity.X *= CharacterTemplate.LookSensitivityFactor.X;
@@ -161,8 +160,7 @@ namespace Monastery2
         }
 
 
-        int sensitivityY = profileData.AimingSensitivityY;
-        switch (sensitivityY)
+        switch (profileData.AimingSensitivityY)
         {
           case (int)EAimingSensitivity.High:
             sensitivity.Y *= CharacterTemplate.LookSensitivityFactor.Y;
@@ -256,9 +254,7 @@ namespace Monastery2
       base.OnTrigger(trigger);
       ////////////////////////////////
 
-      int type = trigger.Id;
-
-      switch (type)
+      switch (trigger.Id)
       {
         // The trigger is disabled first so overlapping frames cannot count the same skull twice.
         case (int)ETriggerId.Item: // Pick skull

@@ -28,7 +28,7 @@ namespace Monastery2
                 CProfileData profileData = this.GetProfileData();
                 if (profileData == null) return false;
 
-                return true == (profileData.UnlockedLevels > 1);
+                return profileData.UnlockedLevels > 1;
             }
         }
 

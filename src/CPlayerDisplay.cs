@@ -58,7 +58,7 @@ namespace Monastery2
       if (weapon != null && mAmmoDigits != null)
       {
         int index = 0;
-        System.Text.StringBuilder digits = mAmmoDigits.Text;
+        StringBuilder digits = mAmmoDigits.Text;
 
         CStringHelper.CopyNumberDigitsLeftAlign(weapon.CurrentClipAmmo, digits, ref index);
         // The separator is skipped when the clip digits already fill the buffer.
@@ -77,7 +77,7 @@ namespace Monastery2
       if (mItemDigits != null)
       {
         int index = 0;
-        System.Text.StringBuilder digits = mItemDigits.Text;
+        StringBuilder digits = mItemDigits.Text;
 
         CStringHelper.CopyNumberDigitsLeftAlign(current, digits, ref index);
         if (index < digits.Length)
