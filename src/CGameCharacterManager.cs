@@ -37,15 +37,15 @@ namespace Monastery2
           && mLocalSpawnPoints != null
           && mLocalSpawnPoints.Length > 0)
       {
-        Matrix boneTransfrom = Matrix.Identity;
+        Matrix boneTransform = Matrix.Identity;
         int spawnIndex = CMath.GetRandomInt(mLocalSpawnPoints.Length);
 
         // If the named bone is missing the character keeps the identity transform, so a misspelled
         // spawn point silently puts the player at the origin.
-        if (arena.GetSceneryModelBoneTransform(mLocalSpawnPoints[spawnIndex], ref boneTransfrom))
+        if (arena.GetSceneryModelBoneTransform(mLocalSpawnPoints[spawnIndex], ref boneTransform))
         {
-          Vector3 spawnPosition = boneTransfrom.Translation;
-          Vector3 spawnDirection = boneTransfrom.Forward;
+          Vector3 spawnPosition = boneTransform.Translation;
+          Vector3 spawnDirection = boneTransform.Forward;
           // Flattening the forward vector keeps the character upright even when the spawn bone is
           // tilted; a bone pointing straight up or down would leave a zero vector to normalize.
           spawnDirection.Y = 0.0f;

@@ -242,7 +242,7 @@ namespace Monastery2
             // when Speed is zero.
             mSineDistance += Speed * elapsed.FloatSeconds;
             // The modulo binds before the multiply, so the phase is kept in [0, 2) and then scaled
-            // to [0, 2π). For example, a distance of 2.5 gives 0.5π and a full bobHeight lift.
+            // to [0, 2π). For example, a distance of 2.5 gives 0.5π and a full bounce height lift.
             offset.Y += mBounceHeight * CMath.Sin(mSineDistance % 2.0f * CMath.Pi);
 
             return offset;
@@ -279,11 +279,11 @@ namespace Monastery2
                 BoundingFrustum frustum = camera.Frustum;
                 if (frustum != null)
                 {
-                    // Despite the name this is the radius on X and Z, so the box is 2*radius wide
-                    // and extends up by height from position.
-                    TVector3 diameter = new TVector3(radius, 0.0f, radius);
-                    TVector3 minDimensions = position - diameter;
-                    TVector3 maxDimensions = position + diameter + new TVector3(0.0f, height, 0.0f);
+                    // The radius on X and Z, so the box is 2*radius wide and extends up by height
+                    // from position.
+                    TVector3 halfExtent = new TVector3(radius, 0.0f, radius);
+                    TVector3 minDimensions = position - halfExtent;
+                    TVector3 maxDimensions = position + halfExtent + new TVector3(0.0f, height, 0.0f);
                     visible = frustum.Intersects(new BoundingBox(minDimensions.ToXnaVector3(), maxDimensions.ToXnaVector3()));
                 }
             }
